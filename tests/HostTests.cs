@@ -54,7 +54,8 @@ namespace Tests
 
         private void UntilOutput(string line)
         {
-            Until(() => _output.ToString().Contains(line));
+            // Console.Out is the synchronized writer that the receiver's thread writes through
+            Until(() => { lock (Console.Out) return _output.ToString().Contains(line); });
         }
 
         private static unsafe UDSPacket Speak(UDSPacketType type, uint idx, string text)
