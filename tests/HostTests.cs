@@ -119,6 +119,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ShortDatagramIsReportedMalformedAndTheHostServesTheNextPacket()
+        {
+            _client.Send(new byte[] { (byte)UDSPacketType.Sync, 0, 0, 0 }, 4, "127.0.0.1", Port);
+            UntilOutput("Received malformed packet received");
+
+            Send(new UDSPacket { Type = UDSPacketType.InitializeDefault, InitDefaultArgs = { NewIdx = 3 } });
+            Until(() => API.FonixTalkEngineDict.ContainsKey(3));
+        }
+
+        [Fact]
         public void SerializerWritesTheDocumentedLayoutAndReadsItBack()
         {
             var packet = Speak(UDSPacketType.SpeakAsMoon, 9, "moon");

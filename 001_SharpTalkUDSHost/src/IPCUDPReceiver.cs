@@ -63,7 +63,7 @@ namespace SharpTalkUDSHost
                 if (!data.HasValue)
                 {
                     Console.WriteLine("Received malformed packet received");
-                    return;
+                    continue;
                 }
 
                 HandleUDPPacket(data.Value);

@@ -9,6 +9,9 @@ namespace SharpTalkUDSHost
     {
         public unsafe T? Deserialize<T>(byte[] data) where T : unmanaged
         {
+            if (data.Length < sizeof(T))
+                return null;
+
             fixed (byte* ptr = data)
             {
                 var obj = Marshal.PtrToStructure<T>((IntPtr)ptr);
