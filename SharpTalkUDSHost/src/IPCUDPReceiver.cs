@@ -57,8 +57,7 @@ namespace SharpTalkUDSHost
                 if (len <= 0)
                     return;
 
-                var readBuffer = _buffer.AsMemory(0, len);
-                var data = _serializer.Deserialize<UDSPacket>(readBuffer.ToArray());
+                var data = _serializer.Deserialize<UDSPacket>(_buffer.AsMemory(0, len).ToArray());
 
                 if (!data.HasValue)
                 {

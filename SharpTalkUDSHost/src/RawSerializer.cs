@@ -14,8 +14,7 @@ namespace SharpTalkUDSHost
 
             fixed (byte* ptr = data)
             {
-                var obj = Marshal.PtrToStructure<T>((IntPtr)ptr);
-                return obj;
+                return Marshal.PtrToStructure<T>((IntPtr)ptr);
             }
         }
 
@@ -23,9 +22,8 @@ namespace SharpTalkUDSHost
         {
             T* ptr = stackalloc T[1];
             Marshal.StructureToPtr(data, (IntPtr)ptr, false);
-            var bytes = new ReadOnlySpan<byte>((void*)ptr, sizeof(T));
 
-            return bytes.ToArray();
+            return new ReadOnlySpan<byte>(ptr, sizeof(T)).ToArray();
         }
     }
 }
